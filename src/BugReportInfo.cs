@@ -1,0 +1,21 @@
+using System;
+using Il2CppDummyDll;
+
+namespace ProfileTool
+{
+	public class BugReportInfo
+	{
+		static BugReportInfo()
+		{
+		}
+
+		/// <summary>
+		/// Each field stays null until assigned, so reports may lack it.
+		/// </summary>
+		public static string AccountName;
+
+		public static string ServerName;
+
+		public static string Version;
+	}
+}
