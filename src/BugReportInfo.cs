@@ -1,5 +1,4 @@
 using System;
-using Il2CppDummyDll;
 
 namespace ProfileTool
 {
