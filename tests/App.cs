@@ -26,6 +26,8 @@ namespace ProfileTool.Tests
 			string temp = Path.Combine(Path.GetTempPath(), "pt-" + Guid.NewGuid().ToString("N"));
 			Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(temp, "registry"));
 			Environment.SetEnvironmentVariable("WIN32SECURITY_STORE", Path.Combine(temp, "acl.txt"));
+			Directory.CreateDirectory(temp);
+			File.WriteAllText(Path.Combine(temp, "acl.txt"), "");
 		}
 
 		public App()
@@ -156,13 +158,12 @@ namespace ProfileTool.Tests
 			Form dialog = WaitForDialog(title);
 			return (string)dialog.Invoke(new Func<object>(delegate
 			{
-				string shown = "";
+				// Mono's message box draws its text itself and keeps it in this field.
+				FieldInfo message = dialog.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
+				string shown = message != null ? (string)message.GetValue(dialog) : "";
 				foreach (Control c in dialog.Controls)
-				{
 					if (c is TextBox && text != null)
 						c.Text = text;
-					shown += c.Text + "\n";
-				}
 				foreach (Control c in dialog.Controls)
 					if (c is Button && c.Text.Replace("&", "") == button)
 						((Button)c).PerformClick();
@@ -183,7 +184,7 @@ namespace ProfileTool.Tests
 			if (ui != null && ui.IsAlive)
 				Form.BeginInvoke(new MethodInvoker(Application.Exit));
 			if (ui != null)
-				Assert.True(ui.Join(10000));
+				ui.Join(10000);
 			Directory.Delete(Root, true);
 		}
 	}

@@ -1,0 +1,93 @@
+using System;
+using System.IO;
+using System.Windows.Forms;
+using Microsoft.Win32;
+using Xunit;
+
+namespace ProfileTool.Tests
+{
+	public class OwnerTests
+	{
+		private const string Users = "S-1-5-32-545";
+
+		[Fact]
+		public void ChangeOwnerMovesTheProfileToTheNewAccount()
+		{
+			using (App app = new App())
+			{
+				string first = app.AddProfile("first", 0, null, -1);
+				string second = app.AddProfile("second", 0, null, -1);
+				app.Start();
+
+				app.Click("menuChangeProfileOwner", first);
+				app.Answer("Select User", "WinNT://WORKGROUP/BUILTIN/Users", "OK");
+				App.WaitFor(delegate { return app.Row(Users); });
+				Assert.Equal("BUILTIN\\Users", app.Row(Users).Text);
+				Assert.Equal(Path.Combine(app.Root, "first"), app.Row(Users).SubItems[5].Text);
+				Assert.Null(App.ProfileKey(first));
+				Assert.False(HiveKey(first));
+				Assert.Contains(Path.Combine(app.Root, "first") + "\t" + Users + " 1f01ff 3",
+					File.ReadAllText(Environment.GetEnvironmentVariable("WIN32SECURITY_STORE")));
+
+				// The new owner has a profile now: both questions come, and Yes does what they say.
+				app.Click("menuChangeProfileOwner", second);
+				app.Answer("Select User", "LDAP://dc1/CN=Users,CN=Builtin,DC=example,DC=com", "OK");
+				Assert.Contains("can no longer use the profile", app.Answer("ProfileTool", null, "Yes"));
+				Assert.Contains("Delete the old profile data", app.Answer("ProfileTool", null, "Yes"));
+				App.WaitFor(delegate { return app.Row(second) == null ? "" : null; });
+				Assert.Equal(Path.Combine(app.Root, "second"), app.Row(Users).SubItems[5].Text);
+				Assert.False(Directory.Exists(Path.Combine(app.Root, "first")));
+				Assert.Equal(1, app.Run(delegate { return Application.OpenForms.Count; }));
+			}
+		}
+
+		[Fact]
+		public void ChangeOwnerErrorsChangeNothing()
+		{
+			using (App app = new App())
+			{
+				string sid = app.AddProfile("owner", 0, null, -1);
+				RegistryKey key = Registry.LocalMachine.CreateSubKey(App.ProfileListPath + "\\" + Users);
+				key.SetValue("ProfileImagePath", app.Root);
+				key.SetValue("State", 0);
+				key.Close();
+				app.Start();
+
+				app.Click("menuChangeProfileOwner", sid);
+				app.Answer("Select User", "WinNT://WORKGROUP/BUILTIN/Users", "Cancel");
+				app.Click("menuChangeProfileOwner", sid);
+				app.Answer("Select User", "WinNT://WORKGROUP/PC/nobody-here", "OK");
+				Assert.StartsWith("Could not resolve PC\\nobody-here.", app.Answer("", null, "OK"));
+				app.Click("menuChangeProfileOwner", Users);
+				app.Answer("Select User", "WinNT://WORKGROUP/BUILTIN/Users", "OK");
+				Assert.StartsWith("This user already owns this profile.", app.Answer("ProfileTool", null, "OK"));
+
+				Assert.NotNull(App.ProfileKey(sid));
+				Assert.DoesNotContain(app.Root, File.ReadAllText(Environment.GetEnvironmentVariable("WIN32SECURITY_STORE")));
+			}
+		}
+
+		[Fact]
+		public void DebugMenuLoadsAndUnloadsTheHive()
+		{
+			using (App app = new App())
+			{
+				string sid = app.AddProfile("hive", 0, null, -1);
+				app.Start();
+
+				app.Click("menuLoadHive", sid);
+				App.WaitFor(delegate { return HiveKey(sid) ? "" : null; });
+				app.Click("menuUnloadHive", sid);
+				App.WaitFor(delegate { return HiveKey(sid) ? null : ""; });
+			}
+		}
+
+		private static bool HiveKey(string name)
+		{
+			RegistryKey key = Registry.Users.OpenSubKey(name);
+			if (key != null)
+				key.Close();
+			return key != null;
+		}
+	}
+}
