@@ -90,6 +90,14 @@ namespace ProfileTool.Tests
 		}
 
 		/// <summary>
+		/// Poll until the condition holds, for at most ten seconds
+		/// </summary>
+		public static void WaitUntil(Func<bool> condition)
+		{
+			WaitFor(delegate { return condition() ? "" : null; });
+		}
+
+		/// <summary>
 		/// Run code on the UI thread and return its result
 		/// </summary>
 		public object Run(Func<object> code)

@@ -25,7 +25,7 @@ namespace ProfileTool.Tests
 					Assert.Equal(expected[i + 1], row.SubItems[2].Text);
 					Assert.Equal(expected[i + 2], row.SubItems[3].Text);
 					Assert.Equal(DateTime.Now.ToShortDateString(), row.SubItems[4].Text);
-					App.WaitFor(delegate { return app.Row(expected[i]).SubItems[1].Text == "1000 bytes" ? "" : null; });
+					App.WaitUntil(delegate { return app.Row(expected[i]).SubItems[1].Text == "1000 bytes"; });
 				}
 			}
 		}

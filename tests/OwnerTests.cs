@@ -34,7 +34,7 @@ namespace ProfileTool.Tests
 				app.Answer("Select User", "LDAP://dc1/CN=Users,CN=Builtin,DC=example,DC=com", "OK");
 				Assert.Contains("can no longer use the profile", app.Answer("ProfileTool", null, "Yes"));
 				Assert.Contains("Delete the old profile data", app.Answer("ProfileTool", null, "Yes"));
-				App.WaitFor(delegate { return app.Row(second) == null ? "" : null; });
+				App.WaitUntil(delegate { return app.Row(second) == null; });
 				Assert.Equal(Path.Combine(app.Root, "second"), app.Row(Users).SubItems[5].Text);
 				Assert.False(Directory.Exists(Path.Combine(app.Root, "first")));
 				Assert.Equal(1, app.Run(delegate { return Application.OpenForms.Count; }));
@@ -76,9 +76,9 @@ namespace ProfileTool.Tests
 				app.Start();
 
 				app.Click("menuLoadHive", sid);
-				App.WaitFor(delegate { return HiveKey(sid) ? "" : null; });
+				App.WaitUntil(delegate { return HiveKey(sid); });
 				app.Click("menuUnloadHive", sid);
-				App.WaitFor(delegate { return HiveKey(sid) ? null : ""; });
+				App.WaitUntil(delegate { return !HiveKey(sid); });
 			}
 		}
 
