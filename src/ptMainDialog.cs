@@ -17,7 +17,7 @@ namespace ProfileTool
 
 		private ArrayList ProfileList;
 		private Thread FillSizesThread;
-		private delegate void FillSizesCallback(int index, string text);
+		private delegate void FillSizesCallback(Profile p, string text);
 		private ListViewColumnSorter lvwColumnSorter;
 
 		private const uint HKEY_USERS = 0x80000003;
@@ -403,6 +403,7 @@ namespace ProfileTool
 				// The new row is always last because the sorter is reset just before, so Count - 1
 				// addresses it.
 				index = this.profileListView.Items.Count - 1; // get an index for SubItems.Add()
+				profileListView.Items[index].Tag = p; // each row carries its own profile
 				profileListView.Items[index].SubItems.Add("Calculating..."); // see FillSizes()
 				// Both the Type and Status columns are derived only from State, UserPreference and
 				// CentralProfile as read by LoadProfileList.
@@ -573,7 +574,7 @@ namespace ProfileTool
 			catch (Exception e)
 			{
 				MessageBox.Show("Could not resolve " +
-					newname + ".\\nException:" + e.ToString());
+					newname + ".\nException:" + e.ToString());
 				return;
 			}
 
@@ -661,7 +662,7 @@ namespace ProfileTool
 						catch (Exception e)
 						{
 							MessageBox.Show("Could not remove " + 
-								newprofile + ".\\nException:" + e.ToString());
+								newprofile + ".\nException:" + e.ToString());
 						}
 
 					}
@@ -886,8 +887,9 @@ namespace ProfileTool
 			Sid newsid = new Sid(pSid);
 
 			// 0x1f01ff is full control on files. Container and object inherit flags make it apply
-			// to subfolders and files. Unlike the key version, existing ACEs for the SID are not
-			// removed first, so repeating this call adds more entries.
+			// to subfolders and files. As in the key version, existing ACEs for the SID are
+			// removed first, so repeating this call leaves one entry.
+			daclFolderNew.RemoveAces(newsid);
 			daclFolderNew.AddAce(new AceAccessAllowed(newsid, (AccessType) 0x1f01ffL, AceFlags.CONTAINER_INHERIT_ACE | AceFlags.OBJECT_INHERIT_ACE));
 			sdFolderNew.SetDacl( daclFolderNew);
 			sdFolderNew.SetNamedSecurityInfo(path, 
@@ -927,7 +929,6 @@ namespace ProfileTool
 		/// </summary>
 		private void FillSizes()
 		{
-			int i = 0;
 			foreach(Profile p in ProfileList)
 			{
 				if (Directory.Exists(p.Path))
@@ -936,18 +937,14 @@ namespace ProfileTool
 					p.Size = Profile.DirSize(d);
 				}
 
-				// The index passed to SetSize is the position in ProfileList, which matches a list
-				// view row only in insertion order. After a column sort the size text can land on
-				// the wrong row.
-				SetSize(i, FormatFileSize(p.Size));
-				i++;
+				SetSize(p, FormatFileSize(p.Size));
 			}
 		}
 
 		/// <summary>
 		/// Write value to ListView, handle InvokeRequired
 		/// </summary>
-		private void SetSize(int index, string text)
+		private void SetSize(Profile p, string text)
 		{
 			// FillSizes runs on a worker thread. List view items may only be touched on the thread
 			// that owns the control, so the call is marshalled back through Invoke.
@@ -955,14 +952,15 @@ namespace ProfileTool
 			{
 				// Invoke blocks the worker until the UI thread has applied the text, so sizes
 				// appear one profile at a time in list order.
-				this.Invoke(new FillSizesCallback(this.SetSize), new Object[]{index, text});
+				this.Invoke(new FillSizesCallback(this.SetSize), new Object[]{p, text});
 			}
 			else
 			{
-				// If the list was reloaded and holds fewer rows than the thread expects, the write
-				// is skipped rather than throwing.
-				if (this.profileListView.Items.Count > index)
-					profileListView.Items[index].SubItems[1].Text = text;
+				// The row is found by the profile it carries, whatever the sort. After a reload no
+				// row carries a profile of the earlier load, so its write is skipped.
+				foreach (ListViewItem item in profileListView.Items)
+					if (item.Tag == p)
+						item.SubItems[1].Text = text;
 			}
 		}
 
@@ -1058,12 +1056,8 @@ namespace ProfileTool
 				{
 					rightclickedItem.Selected = true;
 
-					// Set the Hive menu items based on the state.
-					int index = rightclickedItem.Index;
-					// ProfileList and the list view rows share indexes only while the view is
-					// unsorted. After a column sort the row index can point at a different
-					// Profile, so the hive flags read here can belong to another profile.
-					Profile p = (Profile)ProfileList[index];
+					// Set the Hive menu items based on the state of the row's own profile.
+					Profile p = (Profile)rightclickedItem.Tag;
 					if (p.IsHiveLoaded == true)
 					{
 						this.menuLoadHive.Enabled = false;
@@ -1140,8 +1134,7 @@ namespace ProfileTool
 				loadThisProfile(path, username);
 				
 				// Update ProfileList flags
-				int index = profileListView.SelectedItems[0].Index;
-				Profile p = (Profile)ProfileList[index];
+				Profile p = (Profile)profileListView.SelectedItems[0].Tag;
 				// This flag lives only in memory. Any reload rebuilds ProfileList and resets it,
 				// even while the hive stays mounted.
 				p.IsHiveLoaded = true;
@@ -1164,8 +1157,7 @@ namespace ProfileTool
 				unloadThisProfile(path, username);
 
 				// Update ProfileList flags
-				int index = profileListView.SelectedItems[0].Index;
-				Profile p = (Profile)ProfileList[index];
+				Profile p = (Profile)profileListView.SelectedItems[0].Tag;
 				p.IsHiveLoaded = false;
 			}
 			catch (Exception ex)
@@ -1201,7 +1193,7 @@ namespace ProfileTool
 			catch (Exception e2)
 			{
 				MessageBox.Show("Could not resolve " +
-					newname + ".\\nException:" + e2.ToString());
+					newname + ".\nException:" + e2.ToString());
 				return;
 			}
 
@@ -1255,7 +1247,7 @@ namespace ProfileTool
 			catch (Exception e2)
 			{
 				MessageBox.Show("Could not resolve " +
-					newname + ".\\nException:" + e2.ToString());
+					newname + ".\nException:" + e2.ToString());
 				return;
 			}
 

@@ -123,6 +123,19 @@ namespace ProfileTool.Tests
 		}
 
 		/// <summary>
+		/// Click a column header of the list
+		/// </summary>
+		public void ClickColumn(int column)
+		{
+			Run(delegate
+			{
+				typeof(ListView).GetMethod("OnColumnClick", BindingFlags.Instance | BindingFlags.NonPublic)
+					.Invoke(Field<ListView>("profileListView"), new object[] { new ColumnClickEventArgs(column) });
+				return null;
+			});
+		}
+
+		/// <summary>
 		/// The list view row of a SID, or null
 		/// </summary>
 		public ListViewItem Row(string sid)

@@ -10,9 +10,10 @@ namespace ProfileTool.Tests
 	public class JobTests
 	{
 		/// <summary>
-		/// Right-click a row and return "selected roaming-to-local local-to-roaming" as 0s and 1s
+		/// Right-click a row and return whether it is selected and the menu items
+		/// roaming-to-local, local-to-roaming and unload hive are enabled, as 0s and 1s
 		/// </summary>
-		private static string RightClick(App app, string sid)
+		internal static string RightClick(App app, string sid)
 		{
 			ListView list = app.Field<ListView>("profileListView");
 			Rectangle bounds = (Rectangle)app.Run(delegate { return app.Row(sid).Bounds; });
@@ -27,7 +28,8 @@ namespace ProfileTool.Tests
 				ContextMenu menu = app.Field<ContextMenu>("contextMenu1");
 				menu.GetType().GetMethod("Hide", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(menu, null);
 				return (app.Row(sid).Selected ? "1" : "0") + (app.Field<MenuItem>("menuChangeRoamingLocal").Enabled ? "1" : "0")
-					+ (app.Field<MenuItem>("menuChangeLocalRoaming").Enabled ? "1" : "0");
+					+ (app.Field<MenuItem>("menuChangeLocalRoaming").Enabled ? "1" : "0")
+					+ (app.Field<MenuItem>("menuUnloadHive").Enabled ? "1" : "0");
 			});
 		}
 
@@ -41,9 +43,9 @@ namespace ProfileTool.Tests
 				string local = app.AddProfile("local", 0, null, -1);
 				app.Start();
 
-				Assert.Equal("110", RightClick(app, roaming));
-				Assert.Equal("101", RightClick(app, backup));
-				Assert.Equal("100", RightClick(app, local));
+				Assert.Equal("1100", RightClick(app, roaming));
+				Assert.Equal("1010", RightClick(app, backup));
+				Assert.Equal("1000", RightClick(app, local));
 			}
 		}
 

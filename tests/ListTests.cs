@@ -50,21 +50,12 @@ namespace ProfileTool.Tests
 						return s;
 					});
 				};
-				ClickColumn(app, 5);
+				app.ClickColumn(5);
 				Assert.Equal("abc", order());
-				ClickColumn(app, 5);
+				app.ClickColumn(5);
 				Assert.Equal("cba", order());
 			}
 		}
 
-		private static void ClickColumn(App app, int column)
-		{
-			app.Run(delegate
-			{
-				typeof(ListView).GetMethod("OnColumnClick", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-					.Invoke(app.Field<ListView>("profileListView"), new object[] { new ColumnClickEventArgs(column) });
-				return null;
-			});
-		}
 	}
 }

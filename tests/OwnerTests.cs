@@ -57,7 +57,7 @@ namespace ProfileTool.Tests
 				app.Answer("Select User", "WinNT://WORKGROUP/BUILTIN/Users", "Cancel");
 				app.Click("menuChangeProfileOwner", sid);
 				app.Answer("Select User", "WinNT://WORKGROUP/PC/nobody-here", "OK");
-				Assert.StartsWith("Could not resolve PC\\nobody-here.", app.Answer("", null, "OK"));
+				Assert.StartsWith("Could not resolve PC\\nobody-here.\nException:", app.Answer("", null, "OK"));
 				app.Click("menuChangeProfileOwner", Users);
 				app.Answer("Select User", "WinNT://WORKGROUP/BUILTIN/Users", "OK");
 				Assert.StartsWith("This user already owns this profile.", app.Answer("ProfileTool", null, "OK"));
@@ -68,7 +68,7 @@ namespace ProfileTool.Tests
 		}
 
 		[Fact]
-		public void DebugMenuLoadsAndUnloadsTheHive()
+		public void DebugMenuLoadsTheHiveAndAddsOneFolderPermission()
 		{
 			using (App app = new App())
 			{
@@ -77,6 +77,13 @@ namespace ProfileTool.Tests
 
 				app.Click("menuLoadHive", sid);
 				App.WaitUntil(delegate { return HiveKey(sid); });
+				foreach (string button in new string[] { "OK", "OK", "Cancel" })
+				{
+					app.Click("menuAddFolderPermission", sid);
+					app.Answer("Select User", "WinNT://WORKGROUP/BUILTIN/Users", button);
+				}
+				Assert.Contains(Path.Combine(app.Root, "hive") + "\t" + Users + " 1f01ff 3\n",
+					File.ReadAllText(Environment.GetEnvironmentVariable("WIN32SECURITY_STORE")));
 				app.Click("menuUnloadHive", sid);
 				App.WaitUntil(delegate { return !HiveKey(sid); });
 			}
