@@ -35,9 +35,9 @@ namespace ProfileTool.Tests
 		{
 			using (App app = new App())
 			{
-				string b = app.AddProfile("b", 0, null, -1);
-				string a = app.AddProfile("a", 0, null, -1);
-				string c = app.AddProfile("c", 0, null, -1);
+				app.AddProfile("b", 0, null, -1);
+				app.AddProfile("a", 0, null, -1);
+				app.AddProfile("c", 0, null, -1);
 				app.Start();
 
 				Func<string> order = delegate
@@ -56,6 +56,5 @@ namespace ProfileTool.Tests
 				Assert.Equal("cba", order());
 			}
 		}
-
 	}
 }
