@@ -177,19 +177,22 @@ namespace ProfileTool.Tests
 		public string Answer(string title, string text, string button)
 		{
 			Form dialog = WaitForDialog(title);
-			return (string)dialog.Invoke(new Func<object>(delegate
+			string shown = (string)dialog.Invoke(new Func<object>(delegate
 			{
 				// Mono's message box draws its text itself and keeps it in this field.
 				FieldInfo message = dialog.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
-				string shown = message != null ? (string)message.GetValue(dialog) : "";
+				string displayed = message != null ? (string)message.GetValue(dialog) : "";
 				foreach (Control c in dialog.Controls)
 					if (c is TextBox && text != null)
 						c.Text = text;
 				foreach (Control c in dialog.Controls)
 					if (c is Button && c.Text.Replace("&", "") == button)
 						((Button)c).PerformClick();
-				return shown;
+				return displayed;
 			}));
+			// Once the dialog is gone, the code that showed it has run on.
+			WaitUntil(delegate { return !dialog.Visible; });
+			return shown;
 		}
 
 		/// <summary>

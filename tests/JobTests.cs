@@ -133,7 +133,6 @@ namespace ProfileTool.Tests
 				Form about = app.WaitForDialog("About ProfileTool");
 				Assert.Equal("Version " + typeof(ptMainDialog).Assembly.GetName().Version, about.Controls[1].Text);
 				app.Answer("About ProfileTool", null, "OK");
-				App.WaitUntil(delegate { return !about.Visible; });
 
 				app.Form.BeginInvoke(new MethodInvoker(app.Field<MenuItem>("menuItemProfileExit").PerformClick));
 				App.WaitUntil(delegate { return app.Form.IsDisposed; });
