@@ -27,7 +27,7 @@ namespace ProfileTool.Tests
 				Assert.Null(App.ProfileKey(first));
 				Assert.False(HiveKey(first));
 				Assert.Contains(Path.Combine(app.Root, "first") + "\t" + Users + " 1f01ff 3",
-					File.ReadAllText(Environment.GetEnvironmentVariable("WIN32SECURITY_STORE")));
+					AclStore());
 
 				// The new owner has a profile now: both questions come, and Yes does what they say.
 				app.Click("menuChangeProfileOwner", second);
@@ -63,7 +63,7 @@ namespace ProfileTool.Tests
 				Assert.StartsWith("This user already owns this profile.", app.Answer("ProfileTool", null, "OK"));
 
 				Assert.NotNull(App.ProfileKey(sid));
-				Assert.DoesNotContain(app.Root, File.ReadAllText(Environment.GetEnvironmentVariable("WIN32SECURITY_STORE")));
+				Assert.DoesNotContain(app.Root, AclStore());
 			}
 		}
 
@@ -83,10 +83,18 @@ namespace ProfileTool.Tests
 					app.Answer("Select User", "WinNT://WORKGROUP/BUILTIN/Users", button);
 				}
 				Assert.Contains(Path.Combine(app.Root, "hive") + "\t" + Users + " 1f01ff 3\n",
-					File.ReadAllText(Environment.GetEnvironmentVariable("WIN32SECURITY_STORE")));
+					AclStore());
 				app.Click("menuUnloadHive", sid);
 				App.WaitUntil(delegate { return !HiveKey(sid); });
 			}
+		}
+
+		/// <summary>
+		/// The text of the ACL stand-in's store
+		/// </summary>
+		private static string AclStore()
+		{
+			return File.ReadAllText(Environment.GetEnvironmentVariable("WIN32SECURITY_STORE"));
 		}
 
 		private static bool HiveKey(string name)
