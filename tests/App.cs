@@ -69,6 +69,9 @@ namespace ProfileTool.Tests
 			{
 				typeof(ptMainDialog).GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
 			});
+			// Mono's Exit can post its quit message to another thread's queue once the window
+			// is gone, which leaves this loop idle; so the thread must not keep the test run alive.
+			ui.IsBackground = true;
 			ui.SetApartmentState(ApartmentState.STA);
 			ui.Start();
 			Form = (ptMainDialog)WaitFor(delegate { return FindForm(typeof(ptMainDialog)); });
@@ -208,7 +211,7 @@ namespace ProfileTool.Tests
 			if (ui != null && ui.IsAlive)
 				Form.BeginInvoke(new MethodInvoker(Application.Exit));
 			if (ui != null)
-				ui.Join(10000);
+				ui.Join(3000);
 			Directory.Delete(Root, true);
 		}
 	}

@@ -91,6 +91,7 @@ namespace ProfileTool.Tests
 				App.WaitUntil(delegate { return app.Row(registryOnly) == null; });
 				app.Click("menuDeleteFromRegistryAndDisk", yes);
 				Assert.Equal("Are you sure you want to delete " + Path.Combine(app.Root, "yes") + "?", app.Answer("Confirm delete", null, "Yes"));
+				App.WaitUntil(delegate { return !Directory.Exists(Path.Combine(app.Root, "yes")); });
 				app.Click("menuDeleteFromRegistryAndDisk", no);
 				app.Answer("Confirm delete", null, "No");
 				App.WaitUntil(delegate { return app.Row(no) == null; });
@@ -100,7 +101,6 @@ namespace ProfileTool.Tests
 				Assert.Null(App.ProfileKey(yes));
 				Assert.Null(App.ProfileKey(no));
 				Assert.True(Directory.Exists(Path.Combine(app.Root, "registry")));
-				Assert.False(Directory.Exists(Path.Combine(app.Root, "yes")));
 				Assert.True(Directory.Exists(Path.Combine(app.Root, "no")));
 			}
 		}
