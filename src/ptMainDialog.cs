@@ -378,9 +378,11 @@ namespace ProfileTool
 					// A missing UserPreference is read as -1, meaning not set. getType counts -1
 					// as roaming whenever a roaming path exists.
 					p.UserPreference = (int)profileKey.GetValue("UserPreference", -1);
+					profileKey.Close();
 					ProfileList.Add(p);
 				}
 			}
+			profileListKey.Close();
 		}
 
 		/// <summary>
@@ -421,7 +423,9 @@ namespace ProfileTool
 			FillSizesThread = new Thread(new ThreadStart(FillSizes));
 			// Each reload starts another sizing thread and leaves the earlier one running. Both
 			// walk ProfileList, which LoadProfileList replaces with a new ArrayList, so an older
-			// thread keeps sizing the profiles it started with.
+			// thread keeps sizing the profiles it started with. A background thread does not keep
+			// the program running once its window is closed.
+			FillSizesThread.IsBackground = true;
 			FillSizesThread.Start();
 		}
 
@@ -692,7 +696,6 @@ namespace ProfileTool
 			string keyPath;
 			keyPath = @"SOFTWARE\Microsoft\Windows NT\CurrentVersion\ProfileList\";
 			RegistryKey plistKey = Registry.LocalMachine.OpenSubKey(keyPath + sid, true);
-			plistKey = Registry.LocalMachine.OpenSubKey(keyPath + sid, true);
 
 			plistKey.SetValue("ProfileImagePath", path);
 			// The binary SID value inside the entry must match the key name, or the entry
@@ -710,6 +713,7 @@ namespace ProfileTool
 			RegistryKey profileListKey = Registry.LocalMachine.OpenSubKey(rootkeyPath, true);
 
 			RegistryUtils.CopyKey(profileListKey, oldsid, newsid);
+			profileListKey.Close();
 
 			RegistryKey newKey = Registry.LocalMachine.OpenSubKey(rootkeyPath + newsid, true);
 			// This writes "Sid", while modifyProfileListEntry writes "SID". Registry value names
@@ -823,10 +827,6 @@ namespace ProfileTool
 						SECURITY_INFORMATION.DACL_SECURITY_INFORMATION);
 				}
 			}
-			catch(SystemException ex)
-			{
-				MessageBox.Show(ex.ToString());
-			}
 			finally
 			{
 				key.Close();
@@ -862,10 +862,6 @@ namespace ProfileTool
 
 				}
 			}
-			catch(SystemException ex)
-			{
-				MessageBox.Show(ex.ToString());
-			}
 			finally
 			{
 				key.Close();
@@ -878,24 +874,24 @@ namespace ProfileTool
 		/// </summary>
 		private void addPermissionToFolder(string sid, string path)
 		{
-			SecurityDescriptor sdFolderNew = SecurityDescriptor.GetFileSecurity(path,
-				SECURITY_INFORMATION.DACL_SECURITY_INFORMATION);
+			using (SecurityDescriptor sdFolderNew = SecurityDescriptor.GetFileSecurity(path,
+				SECURITY_INFORMATION.DACL_SECURITY_INFORMATION))
+			{
+				Dacl daclFolderNew = sdFolderNew.Dacl;
+				System.IntPtr pSid = new System.IntPtr();
+				SidTranslator.ConvertStringSidToSid(sid, ref pSid);
+				Sid newsid = new Sid(pSid);
 
-			Dacl daclFolderNew = sdFolderNew.Dacl;
-			System.IntPtr pSid = new System.IntPtr();
-			SidTranslator.ConvertStringSidToSid(sid, ref pSid);
-			Sid newsid = new Sid(pSid);
-
-			// 0x1f01ff is full control on files. Container and object inherit flags make it apply
-			// to subfolders and files. As in the key version, existing ACEs for the SID are
-			// removed first, so repeating this call leaves one entry.
-			daclFolderNew.RemoveAces(newsid);
-			daclFolderNew.AddAce(new AceAccessAllowed(newsid, (AccessType) 0x1f01ffL, AceFlags.CONTAINER_INHERIT_ACE | AceFlags.OBJECT_INHERIT_ACE));
-			sdFolderNew.SetDacl( daclFolderNew);
-			sdFolderNew.SetNamedSecurityInfo(path, 
-				SE_OBJECT_TYPE.SE_FILE_OBJECT,
-				SECURITY_INFORMATION.DACL_SECURITY_INFORMATION);
-
+				// 0x1f01ff is full control on files. Container and object inherit flags make it apply
+				// to subfolders and files. As in the key version, existing ACEs for the SID are
+				// removed first, so repeating this call leaves one entry.
+				daclFolderNew.RemoveAces(newsid);
+				daclFolderNew.AddAce(new AceAccessAllowed(newsid, (AccessType) 0x1f01ffL, AceFlags.CONTAINER_INHERIT_ACE | AceFlags.OBJECT_INHERIT_ACE));
+				sdFolderNew.SetDacl( daclFolderNew);
+				sdFolderNew.SetNamedSecurityInfo(path, 
+					SE_OBJECT_TYPE.SE_FILE_OBJECT,
+					SECURITY_INFORMATION.DACL_SECURITY_INFORMATION);
+			}
 		}
 
 		/// <summary>
@@ -903,24 +899,24 @@ namespace ProfileTool
 		/// </summary>
 		private void removePermissionFromFolder(string sid, string path)
 		{
-			SecurityDescriptor sdFolderOld = SecurityDescriptor.GetFileSecurity(path,
-				SECURITY_INFORMATION.DACL_SECURITY_INFORMATION);
+			using (SecurityDescriptor sdFolderOld = SecurityDescriptor.GetFileSecurity(path,
+				SECURITY_INFORMATION.DACL_SECURITY_INFORMATION))
+			{
+				Dacl daclFolderOld = sdFolderOld.Dacl;
 
-			Dacl daclFolderOld = sdFolderOld.Dacl;
+				System.IntPtr pSid = new System.IntPtr();
+				SidTranslator.ConvertStringSidToSid(sid, ref pSid);
+				Sid oldsid = new Sid(pSid);
 
-			System.IntPtr pSid = new System.IntPtr();
-			SidTranslator.ConvertStringSidToSid(sid, ref pSid);
-			Sid oldsid = new Sid(pSid);
+				// Only explicit ACEs in the folder's own DACL are removed. Access inherited from a
+				// parent folder stays.
+				daclFolderOld.RemoveAces(oldsid);
 
-			// Only explicit ACEs in the folder's own DACL are removed. Access inherited from a
-			// parent folder stays.
-			daclFolderOld.RemoveAces(oldsid);
-
-			sdFolderOld.SetDacl( daclFolderOld);
-			sdFolderOld.SetNamedSecurityInfo(path, 
-				SE_OBJECT_TYPE.SE_FILE_OBJECT,
-				SECURITY_INFORMATION.DACL_SECURITY_INFORMATION);
-
+				sdFolderOld.SetDacl( daclFolderOld);
+				sdFolderOld.SetNamedSecurityInfo(path, 
+					SE_OBJECT_TYPE.SE_FILE_OBJECT,
+					SECURITY_INFORMATION.DACL_SECURITY_INFORMATION);
+			}
 		}
 
 		/// <summary>
@@ -952,7 +948,14 @@ namespace ProfileTool
 			{
 				// Invoke blocks the worker until the UI thread has applied the text, so sizes
 				// appear one profile at a time in list order.
-				this.Invoke(new FillSizesCallback(this.SetSize), new Object[]{p, text});
+				try
+				{
+					this.Invoke(new FillSizesCallback(this.SetSize), new Object[]{p, text});
+				}
+				catch (InvalidOperationException)
+				{
+					// The window was closed while sizing, so there is no row to write to.
+				}
 			}
 			else
 			{
@@ -984,7 +987,10 @@ namespace ProfileTool
 
 			// If the user cancels out, just return without changing anything.
 			if (ptPathEntry.DialogResult == DialogResult.Cancel)
+			{
+				ptPathEntry.Dispose();
 				return;
+			}
 
 			// Resolve the path for the new location in a convenient container
 			DirectoryInfo newdir = new DirectoryInfo(ptPathEntry.Path);
@@ -1172,7 +1178,14 @@ namespace ProfileTool
 			string username = profileListView.SelectedItems[0].Text;
 			string oldKey = username.Replace("\\", "-");
 
-			removePermissionFromKey(sid, oldKey);
+			try
+			{
+				removePermissionFromKey(sid, oldKey);
+			}
+			catch (Exception e1)
+			{
+				MessageBox.Show("Removing registry permission failed: " + e1.ToString());
+			}
 		}
 
 		private void menuAddRegistryPermission_Click(object sender, EventArgs e)

@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -127,6 +128,8 @@ namespace ProfileTool.Tests
 		{
 			using (App app = new App())
 			{
+				app.AddProfile("first", 0, null, -1);
+				app.AddProfile("second", 0, null, -1);
 				app.Start();
 
 				app.Form.BeginInvoke(new MethodInvoker(app.Field<MenuItem>("menuHelpAbout").PerformClick));
@@ -134,8 +137,18 @@ namespace ProfileTool.Tests
 				Assert.Equal("Version " + typeof(ptMainDialog).Assembly.GetName().Version, about.Controls[1].Text);
 				app.Answer("About ProfileTool", null, "OK");
 
-				app.Form.BeginInvoke(new MethodInvoker(app.Field<MenuItem>("menuItemProfileExit").PerformClick));
+				// Exit while the sizes are still being counted: their thread waits for this turn of
+				// the UI thread, must not keep the program alive, and must end without its window.
+				Thread sizing = null;
+				Assert.True((bool)app.Run(delegate
+				{
+					app.Form.DisplayProfileList();
+					sizing = app.Field<Thread>("FillSizesThread");
+					app.Field<MenuItem>("menuItemProfileExit").PerformClick();
+					return sizing.IsBackground;
+				}));
 				App.WaitUntil(delegate { return app.Form.IsDisposed; });
+				Assert.True(sizing.Join(5000));
 			}
 		}
 	}

@@ -61,6 +61,15 @@ namespace ProfileTool.Tests
 				app.Click("menuChangeProfileOwner", Users);
 				app.Answer("Select User", "WinNT://WORKGROUP/BUILTIN/Users", "OK");
 				Assert.StartsWith("This user already owns this profile.", app.Answer("ProfileTool", null, "OK"));
+				// A registry permission that can't be written stops the change at once.
+				string store = Environment.GetEnvironmentVariable("WIN32SECURITY_STORE");
+				Environment.SetEnvironmentVariable("WIN32SECURITY_STORE", app.Root);
+				app.Click("menuChangeProfileOwner", sid);
+				app.Answer("Select User", "WinNT://WORKGROUP/BUILTIN/Users", "OK");
+				app.Answer("ProfileTool", null, "Yes");
+				string failed = app.Answer("", null, "OK");
+				Environment.SetEnvironmentVariable("WIN32SECURITY_STORE", store);
+				Assert.StartsWith("Profile renaming failed: System.UnauthorizedAccessException", failed);
 
 				Assert.NotNull(App.ProfileKey(sid));
 				Assert.DoesNotContain(app.Root, AclStore());
