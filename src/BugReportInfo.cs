@@ -4,10 +4,6 @@ namespace ProfileTool
 {
 	public class BugReportInfo
 	{
-		static BugReportInfo()
-		{
-		}
-
 		/// <summary>
 		/// Each field stays null until assigned, so reports may lack it.
 		/// </summary>
