@@ -1225,7 +1225,6 @@ namespace ProfileTool
 		/// </summary>
 		private void menuRemoveOwnerPermission_Click(object sender, EventArgs e)
 		{
-			string oldname = profileListView.SelectedItems[0].Text;
 			string oldpath = profileListView.SelectedItems[0].SubItems[5].Text;
 			string oldsid = profileListView.SelectedItems[0].SubItems[6].Text;
 
@@ -1244,7 +1243,6 @@ namespace ProfileTool
 		/// </summary>
 		private void menuAddFolderPermission_Click(object sender, EventArgs e)
 		{
-			string oldname = profileListView.SelectedItems[0].Text;
 			string newpath = profileListView.SelectedItems[0].SubItems[5].Text;
 			string newname = null;
 			string newsid = null;
